@@ -652,11 +652,11 @@ public class LoginManager : MonoBehaviour {
 		}
 	}
 
-	void SetPropertyData(string property)
+	void SetPropertyData(string propertyText)
 	{
 		UserData.bikeData = new List<Dictionary<string,object>>();
 
-		JSONNode propertyJSON = JSON.Parse(property);
+		JSONNode propertyJSON = JSON.Parse(propertyText);
 		JSONArray bikes = propertyJSON ["bike"].AsArray;
 
 		GarageManager.Instance.Coins = propertyJSON ["current_coins"].AsInt;

@@ -1,0 +1,7 @@
+public enum AreaType
+{
+	URBAN,
+	FOREST,
+	DESERT,
+	TRANSITION
+}

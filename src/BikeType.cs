@@ -1,0 +1,6 @@
+public enum BikeType
+{
+	Bike1,
+	Bike2,
+	Bike3
+}

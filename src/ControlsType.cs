@@ -1,0 +1,5 @@
+public enum ControlsType
+{
+	Tilt,
+	Steering
+}
