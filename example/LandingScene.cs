@@ -56,8 +56,8 @@ static class LandingScene
         Btns(Obj("firstTutorialPage", menu, false).transform, landing, "FirstTutorialClosed");
 
         Transform leaderboard = Obj("leaderboardPage", menu, false).transform;
-        Txt("LoginText", Obj("scoreBoard", leaderboard).transform, "Loading...");
-        Txt("LoginText", Obj("driftBoard", leaderboard).transform, "Loading...");
+        Obj("scoreBoard", leaderboard);
+        Obj("driftBoard", leaderboard);
         Obj("playerEntryPosition_score", leaderboard);
         Obj("playerEntryPosition_drift", leaderboard);
         Btns(leaderboard, landing, "CloseLeaderboard");

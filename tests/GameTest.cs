@@ -52,6 +52,7 @@ public abstract class GameTest : IDisposable
     /// <summary>A new launch of the program: statics as at launch, then the landing scene.</summary>
     protected static void Restart(bool start = true)
     {
+        Assert.Empty(Player.Errors);
         Player.Reset();
         foreach (KeyValuePair<FieldInfo, object> launch in Launch)
             launch.Key.SetValue(null, launch.Value is IList ? Activator.CreateInstance(launch.Value.GetType()) : launch.Value);
@@ -106,6 +107,7 @@ public abstract class GameTest : IDisposable
 
     public void Dispose()
     {
+        Assert.Empty(Player.Errors);
         Player.Reset();
         try { Directory.Delete(data, true); } catch (IOException) { }
     }
