@@ -147,6 +147,15 @@ public static class Phone
         if (go.GetComponent<Button>() != null) return "[" + go.name + "]" + (go.GetComponent<Button>().interactable ? "" : " (disabled)");
         if (go.GetComponent<Toggle>() != null) return (go.GetComponent<Toggle>().isOn ? "(x) " : "( ) ") + go.name;
         if (go.GetComponent<InputField>() != null) return go.name + ": \"" + go.GetComponent<InputField>().text + "\"";
+        BikeModifier bike = go.GetComponent<BikeModifier>();
+        if (bike != null)
+        {
+            BikeReferences parts = go.GetComponent<BikeReferences>();
+            Transform rider = parts.riderSeat.childCount > 0 ? parts.riderSeat.GetChild(parts.riderSeat.childCount - 1) : null;
+            Transform body = rider == null ? null : rider.Cast<Transform>().FirstOrDefault(b => b.gameObject.activeSelf);
+            return go.name + " (paint " + bike.bodyMaterial.color + ", decal " + bike.decals.Where(d => d.activeSelf).Select(d => d.name).FirstOrDefault()
+                + ", rider " + (rider == null ? "none" : rider.name + (body == null ? "" : " " + body.name)) + ", swingarm " + (0 - parts.swingarm.localPosition.z).ToString("F2") + ")";
+        }
         Text text = go.GetComponent<Text>();
         return text == null || text.text == "" ? null : go.name + ": " + text.text;
     }

@@ -1598,7 +1598,8 @@ public class GarageManager : MonoBehaviour
         {
             PlayerPrefs.SetString("property", unlockResponse["player_prop"].ToString());
             purchaseMade = true;
-            UserData.magnetUnlocked = true;
+            UserData.magnetUpgraded = true;
+            Coins = Coins - price;
             coinsMagnetLevels[1].sprite = upgradedSprite;
             magnetUpgradeText.text = "Upgraded";
             coinMagnetUpgradeButton.interactable = false;
