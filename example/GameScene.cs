@@ -115,7 +115,7 @@ static class GameScene
 
         // The road and its traffic
         Transform road = Obj("Road", null).transform;
-        Set(level, "startingPiece", Piece("StartingPiece", road, AreaType.URBAN, AreaType.URBAN, AreaType.URBAN));
+        Set(level, "startingPiece", Piece("StartingPiece", road, AreaType.URBAN, AreaType.URBAN, AreaType.URBAN, tunnel: true));
         Set(level, "levelPiecePrefabs", new List<LevelPiece>
         {
             Piece("UrbanStraight", prefabs, AreaType.URBAN, AreaType.URBAN, AreaType.URBAN, tunnel: true),

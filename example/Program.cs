@@ -129,6 +129,12 @@ public static class Phone
     {
         var sb = new StringBuilder("scene: " + SceneManager.GetActiveScene().name + "\n");
         foreach (GameObject root in Player.Objects.Where(go => go.transform.parent == null).ToList()) Print(root, 0, sb);
+        // The 3D world, as names: the road's pieces, the traffic on it and the pickups lying about.
+        var road = Player.Objects.Where(go => go.activeInHierarchy && go.GetComponent<LevelPiece>() != null).Select(go => go.name + " (" + go.GetComponent<LevelPiece>().areaType + ")");
+        var traffic = Player.Objects.Where(go => go.activeInHierarchy && go.GetComponent<AICar>() != null).Select(go => go.name);
+        var pickups = Player.Objects.Where(go => go.activeInHierarchy && (go.tag == "Magnet" || go.tag == "Shield" || go.tag == "Fuel")).Select(go => go.name);
+        foreach (var line in new[] { Tuple.Create("road", road), Tuple.Create("traffic", traffic), Tuple.Create("pickups", pickups) })
+            if (line.Item2.Any()) sb.Append(line.Item1 + ": " + string.Join(", ", line.Item2.Distinct()) + "\n");
         return sb.ToString().TrimEnd();
     }
 
