@@ -48,8 +48,10 @@ public class GarageTests : GameTest
         Do("tap Garage", "tap OpenBikeSelect", "tap Bike2");
         Assert.True(Shown("BikeView2"));
         Assert.Equal("5960", Text("Bike2/Background/PriceImage/Price"));
+        Assert.Null(Find("Bike1/Background/PriceImage"));
         Buy("Bike2/Background/PurchaseButton");
         Assert.Equal("40", Coins());
+        Assert.Null(Find("Bike2/Background/PriceImage"));
         Do("tap Bike3", "tap Bike3/Background/PurchaseButton");
         Assert.Equal("You need 4960 more coins.", Text("confirmPurchaseText"));
         Assert.False(Shown("confirmPurchaseButton"));
@@ -78,6 +80,7 @@ public class GarageTests : GameTest
         Do("tap Garage", "tap OpenPaintPanel", "tap green");
         Assert.Equal(Color.green, View(1).GetComponent<BikeModifier>().bodyMaterial.color);
         Assert.Equal("550", Text("green/Background/PriceImage/Price"));
+        Assert.Null(Find("red/Background/PriceImage"));
         Buy("green/Background/PurchaseButton");
         Do("tap green/Background/ApplyButton", "wait 0.5");
         Assert.Equal("green", UserData.currentColor);

@@ -97,6 +97,15 @@ public class RoadTests : RideTest
     }
 
     [Fact]
+    public void G4_NoRainInTheDesertOrATransition()
+    {
+        for (int i = 0; i < 60 && LevelGenerator.instance.CurrentAreaType != AreaType.TRANSITION; i++) Advance();
+        Assert.Equal(AreaType.TRANSITION, LevelGenerator.instance.CurrentAreaType);
+        Do("wait 80");
+        Assert.Equal(0, Find("Rain").GetComponent<ParticleSystem>().emission.rate.constantMax);
+    }
+
+    [Fact]
     public void G6_PiecesTakeTrafficFromTheirAreaAndGiveItBack()
     {
         int urbanCars = Pool("urbanVehicles").Count + Pool("urbanTrucks").Count;

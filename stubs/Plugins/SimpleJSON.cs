@@ -51,15 +51,6 @@ namespace SimpleJSON
             }
         }
 
-        public JSONNode this[int index]
-        {
-            get
-            {
-                List<JSONNode> children = Childs.ToList();
-                return index >= 0 && index < children.Count ? children[index] : Missing;
-            }
-        }
-
         public IEnumerable<JSONNode> Childs
         {
             get
@@ -69,16 +60,6 @@ namespace SimpleJSON
                 if (Kind == JsonValueKind.Object)
                     return element.Value.EnumerateObject().Select(p => Wrap(p.Value)).ToList();
                 return new JSONNode[0];
-            }
-        }
-
-        public int Count
-        {
-            get
-            {
-                if (Kind == JsonValueKind.Array) return element.Value.GetArrayLength();
-                if (Kind == JsonValueKind.Object) return element.Value.EnumerateObject().Count();
-                return 0;
             }
         }
 

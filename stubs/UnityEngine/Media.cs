@@ -29,8 +29,7 @@ namespace UnityEngine
 
     public class Light : Behaviour
     {
-        public float shadowStrength = 1, intensity = 1;
-        public Color color = Color.white;
+        public float shadowStrength = 1;
     }
 
     public class Material : Object
@@ -67,8 +66,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public float volume = 1, pitch = 1;
-        public bool mute, loop;
+        public bool mute;
         /// <summary>How many times Play was called (the stand-in's record of sounds played).</summary>
         public int playCount;
         public bool isPlaying { get; private set; }
@@ -142,7 +140,7 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { progress = 1, isDone = true }; }
     }
 
-    public enum TextureFormat { RGB24, ARGB32 }
+    public enum TextureFormat { RGB24 }
 
     public class Texture2D : Object
     {

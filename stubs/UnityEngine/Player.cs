@@ -438,8 +438,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime { get { return Player.Step; } }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
 
         public static float timeScale
         {
@@ -464,7 +462,7 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None, Escape, Return, Space }
+    public enum KeyCode { None, Escape }
 
     public static class Input
     {
@@ -476,7 +474,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
 
         public static void LogError(object message)
         {
@@ -569,8 +566,6 @@ namespace UnityEngine
         {
             if (Values.Remove(key)) File.WriteAllText(path, JsonSerializer.Serialize(values));
         }
-
-        public static void Save() { }
     }
 }
 

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : IDisposable
+    public class WWW
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         readonly Task task;
@@ -80,8 +80,6 @@ namespace UnityEngine
         public bool isDone { get { return task.IsCompleted; } }
         public string text { get { return isDone ? body : ""; } }
         public string error { get { return isDone ? failure : null; } }
-        public byte[] bytes { get { return Encoding.UTF8.GetBytes(text); } }
-        public void Dispose() { }
     }
 
     public class WWWForm
