@@ -69,15 +69,25 @@ public abstract class GameTest : IDisposable
     {
         if (server == null)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            serverUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            serverUrl = FreeAddress();
+            Nowhere = FreeAddress();
             server = GameServer.Start(serverUrl, Path.Combine(Path.GetTempPath(), "game-test-server-" + Guid.NewGuid().ToString("N") + ".json"));
         }
-        string url = online ? serverUrl : "http://127.0.0.1:9/";
+        string url = online ? serverUrl : Nowhere;
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
         Environment.SetEnvironmentVariable("WWW_HOSTS", "www.google.com=" + url);
+    }
+
+    /// <summary>An address on this machine where nothing listens.</summary>
+    protected static string Nowhere;
+
+    static string FreeAddress()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        return url;
     }
 
     protected static string Do(params string[] commands)

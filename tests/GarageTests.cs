@@ -212,7 +212,7 @@ public class GarageTests : GameTest
     {
         SignUpAndLogIn();
         Do("tap Garage", "tap OpenBuyCoinsPanel");
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9/");
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", Nowhere);
         OpenIAB.PayForTest("driftbike.coins.5k");
         Do("tap Purchase5KCoins", "wait 0.5");
         Assert.Equal("5000", Coins());

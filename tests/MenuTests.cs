@@ -40,7 +40,7 @@ public class MenuTests : GameTest
         Assert.True(Shown("gamePreloader"));
         Assert.True(Player.RunUntil(() => Text("loadingtext") == "100 %", 2));
         Do("wait 1");
-        Assert.Equal("Game Scene", Phone.Screen().Split('\n')[0].Substring(7));
+        Assert.Equal("Game Scene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal(1, PlayerPrefs.GetInt("TutorialPlayed"));
 
         Do("wait 4", "tap Pause", "tap Quit", "wait 0.5", "tap Play");

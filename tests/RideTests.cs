@@ -12,7 +12,7 @@ public class RideTests : RideTest
     public void G1_TheCountdownTicksThenStartsTheRide()
     {
         Ride(wait: false);
-        Assert.Equal("Game Scene", SceneManagementName());
+        Assert.Equal("Game Scene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         AudioSource tick = Find("Countdown").GetComponent<CountdownScript>().sound;
         Assert.False(Controller.instance.enabled);
         Do("wait 3.5");
@@ -36,8 +36,6 @@ public class RideTests : RideTest
         Assert.True(Controller.instance.enabled);
         Assert.True(Shown("gamePanel"));
     }
-
-    static string SceneManagementName() { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; }
 
     [Fact]
     public void G2_PedalsDriftAndSteeringMoveTheBike()
@@ -247,7 +245,7 @@ public class RideTests : RideTest
         Do("wait 4.2", "tap ContinueUsingCoins");
         Assert.Equal("You need 95 more coins.", Toast());
 
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9/");
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", Nowhere);
         UserData.coins = 500;
         Do("tap ContinueUsingCoins", "wait 0.5");
         Assert.Equal("Failed to connect to server", Toast());
