@@ -64,7 +64,7 @@ namespace UnityEngine
         {
             GameObject src = original as GameObject ?? (original as Component).gameObject;
             var map = new Dictionary<object, object>();
-            GameObject copy = Player.CloneTree(src, null, map);
+            Player.CloneTree(src, map);
             return (T)map[original];
         }
 

@@ -101,14 +101,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static void RunFrames(int count)
-        {
-            for (int i = 0; i < count && !QuitRequested; i++) Frame();
-        }
-
-        /// <summary>Runs frames for that many seconds of unscaled time.</summary>
-        public static void RunSeconds(float seconds) { RunFrames((int)Math.Ceiling(seconds / Step - 1e-4)); }
-
         /// <summary>Runs frames until the condition holds or the seconds run out; says whether it held.</summary>
         public static bool RunUntil(Func<bool> condition, float seconds = 30)
         {
@@ -364,20 +356,19 @@ namespace UnityEngine
         }
 
         /// <summary>Copies a hierarchy; references inside it point into the copy.</summary>
-        internal static GameObject CloneTree(GameObject src, Transform parent, Dictionary<object, object> map)
+        internal static void CloneTree(GameObject src, Dictionary<object, object> map)
         {
             bool wasLoading = loading;
             loading = true;
             GameObject copy;
             try
             {
-                copy = CopyObjects(src, parent, map);
+                copy = CopyObjects(src, null, map);
                 foreach (KeyValuePair<object, object> pair in map.ToArray())
                     if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map);
             }
             finally { loading = wasLoading; }
             Refresh(copy);
-            return copy;
         }
 
         static GameObject CopyObjects(GameObject src, Transform parent, Dictionary<object, object> map)
@@ -490,11 +481,19 @@ namespace UnityEngine
         {
             get
             {
+                Directory.CreateDirectory(DataPath);
+                return DataPath;
+            }
+        }
+
+        internal static string DataPath
+        {
+            get
+            {
                 string path = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
-                if (string.IsNullOrEmpty(path))
-                    path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "bike-game");
-                Directory.CreateDirectory(path);
-                return path;
+                return string.IsNullOrEmpty(path)
+                    ? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "bike-game")
+                    : path;
             }
         }
 
@@ -511,7 +510,7 @@ namespace UnityEngine
         {
             get
             {
-                string p = System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+                string p = System.IO.Path.Combine(Application.DataPath, "PlayerPrefs.json");
                 if (p != path)
                 {
                     path = p;
@@ -526,6 +525,7 @@ namespace UnityEngine
         static void Set(string key, object value)
         {
             Values[key] = JsonSerializer.SerializeToElement(value);
+            Directory.CreateDirectory(Application.DataPath);
             File.WriteAllText(path, JsonSerializer.Serialize(values));
         }
 
