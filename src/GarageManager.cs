@@ -1186,7 +1186,6 @@ public class GarageManager : MonoBehaviour
         // Leaving the panel without applying reverts the preview to the applied bike.
         if (selectedBikeType != currentBikeType)
         {
-            selectedBikeType = currentBikeType;
             switch (currentBikeType)
             {
                 case BikeType.Bike1:

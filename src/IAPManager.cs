@@ -195,6 +195,7 @@ public class IAPManager:MonoBehaviour
         else
         {
             ShowMessage("Purchase Failed");
+            selectedSku = string.Empty;
         }
     }
     public void Purchase1KCoins()

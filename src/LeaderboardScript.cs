@@ -114,9 +114,9 @@ public class LeaderboardScript : MonoBehaviour
             driftEntry.transform.GetChild(3).GetComponent<Text>().text = string.Empty;
             driftEntry.transform.SetParent(driftBoard.transform, false);
 
-            // Resets so a later call can retry, but loadCount stays at 2, which leaves
-            // ClearLeaderboard returning early.
+            // Resets so a later call can retry, and no fetch runs, so ClearLeaderboard clears again.
             loaded = false;
+            loadCount = 0;
 
             if (SceneManager.GetActiveScene().name == "Landing Scene")
                 shareButton.SetActive(false);

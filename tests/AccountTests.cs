@@ -236,11 +236,14 @@ public class AccountTests : GameTest
         Do("tap CloseLeaderboard", "tap OpenSettings", "tap kmsToggle", "tap SaveSettings", "wait 0.5", "tap OpenLeaderboard");
         Assert.Equal("10", drift());
 
+        Func<string> top = () => Find("scoreBoard").transform.GetChild(0).GetChild(1).GetComponent<UnityEngine.UI.Text>().text;
         Online(false);
-        Restart();
-        Do("wait 1", "tap OpenLeaderboard", "wait 0.5");
-        Assert.Equal("Please check your internet connection", Find("scoreBoard").transform.GetChild(0).GetChild(1).GetComponent<UnityEngine.UI.Text>().text);
+        Do("tap CloseLeaderboard", "tap OpenSettings", "tap SaveSettings", "wait 0.5", "tap OpenLeaderboard");
+        Assert.Equal("Please check your internet connection", top());
         Assert.False(Shown("shareButton"));
+        Online(true);
+        Do("tap CloseLeaderboard", "tap OpenSettings", "tap SaveSettings", "wait 0.5", "tap OpenLeaderboard");
+        Assert.NotEqual("Please check your internet connection", top());
     }
 
     [Fact]

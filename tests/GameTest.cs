@@ -46,6 +46,7 @@ public abstract class GameTest : IDisposable
         foreach (string setting in new[] { "FB_ACCOUNT", "FB_APP_LINK", "PLAY_GAMES_ACCOUNT", "GAME_SERVER_START_COINS" })
             Environment.SetEnvironmentVariable(setting, null);
         Online(true);
+        OpenIAB.ResetForTest(); // the store keeps what was bought over restarts, not between tests
         Restart(false);
     }
 
@@ -57,7 +58,6 @@ public abstract class GameTest : IDisposable
         foreach (KeyValuePair<FieldInfo, object> launch in Launch)
             launch.Key.SetValue(null, launch.Value is IList ? Activator.CreateInstance(launch.Value.GetType()) : launch.Value);
         FB.ResetForTest();
-        OpenIAB.ResetForTest();
         InterstitialAd.Reset();
         RewardBasedVideoAd.Reset();
         ScreenRecorder.ResetForTest();

@@ -58,7 +58,9 @@ public class GarageTests : GameTest
         Do("tap notEnoughCoinsButton", "tap bikeSelectCloseButton");
         Assert.True(Shown("BikeView1"));
 
-        Do("tap OpenBikeSelect", "tap Bike2", "tap Bike2/Background/ApplyButton", "wait 0.5", "tap bikeSelectCloseButton");
+        Do("tap OpenBikeSelect");
+        Assert.False(Shown("Bike3/Background/PurchaseButton"));
+        Do("tap Bike2", "tap Bike2/Background/ApplyButton", "wait 0.5", "tap bikeSelectCloseButton");
         Assert.Equal("Bike2", UserData.currentBike);
         Assert.True(Shown("BikeView2"));
         Restart();
@@ -180,6 +182,9 @@ public class GarageTests : GameTest
         Do("tap Garage", "tap OpenBuyCoinsPanel", "tap Purchase1KCoins", "wait 0.2");
         Assert.Equal("Purchase Failed", Toast());
         Assert.False(Shown("garageLoader"));
+        Do("tap CloseBuyCoinsPanel", "tap CloseGarage", "tap RestorePurchase", "wait 0.2");
+        Assert.Equal("Purchases Restored", Toast()); // the failed pack is not bought again
+        Do("tap Garage", "tap OpenBuyCoinsPanel");
 
         OpenIAB.PayForTest("driftbike.coins.1k");
         Do("tap Purchase1KCoins", "wait 0.5");
@@ -191,7 +196,7 @@ public class GarageTests : GameTest
         Do("tap PurchaseNoAds", "wait 0.2");
         Assert.Equal("Ads removed", Toast());
         Assert.False(Shown("PurchaseNoAds"));
-        Assert.Equal(0, PlayerPrefs.GetInt("ShowAds"));
+        Assert.Equal(0, PlayerPrefs.GetInt("ShowAds", 1));
 
         Restart();
         Do("wait 1.5");
@@ -203,8 +208,8 @@ public class GarageTests : GameTest
         PlayerPrefs.DeleteKey("ShowAds");
         Restart();
         Do("wait 1.5", "tap RestorePurchase", "wait 0.2");
-        Assert.Equal("Purchases Restored", Toast());
-        Assert.Equal(0, PlayerPrefs.GetInt("ShowAds"));
+        Assert.False(Shown("PurchaseNoAds"));
+        Assert.Equal(0, PlayerPrefs.GetInt("ShowAds", 1)); // a missing key shows ads
     }
 
     [Fact]

@@ -171,7 +171,9 @@ public class GameServer
                 return new JsonObject { ["message"] = "Email already exists", ["register_from"] = u.RegisterFrom, ["username"] = u.Username };
             case "ForgotPassword":
                 if (u == null) return new JsonObject { ["status"] = 0, ["message"] = "Email not registered" };
-                return new JsonObject { ["status"] = 1, ["otp_key"] = RandomNumberGenerator.GetInt32(1000000).ToString("D6"), ["message"] = "OTP sent" };
+                string otp = RandomNumberGenerator.GetInt32(1000000).ToString("D6");
+                Console.WriteLine("Mail to " + u.Email + ": your password reset code is " + otp); // no mail is sent; the code is printed
+                return new JsonObject { ["status"] = 1, ["otp_key"] = otp, ["message"] = "OTP sent" };
             case "ResetPassword":
                 if (u == null) return Fail("Email not registered");
                 u.Password = f["password"] ?? "";
