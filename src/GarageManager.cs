@@ -713,8 +713,8 @@ public class GarageManager : MonoBehaviour
         yield return purchaseRequest;
 
         garageLoader.SetActive(false);
-        var purchaseResponse = SimpleJSON.JSON.Parse(purchaseRequest.text);
-        var result = purchaseResponse["result"].AsBool;
+        var purchaseResponse = purchaseRequest.error == null ? SimpleJSON.JSON.Parse(purchaseRequest.text) : null;
+        var result = purchaseResponse != null && purchaseResponse["result"].AsBool;
 
         if (result)
         {
@@ -765,8 +765,8 @@ public class GarageManager : MonoBehaviour
         var applyRequest = new WWW(ServiceURL.ApplyAvatar, rawData, headers);
         yield return applyRequest;
 
-        var applyResponse = SimpleJSON.JSON.Parse(applyRequest.text);
-        var result = applyResponse["result"].AsBool;
+        var applyResponse = applyRequest.error == null ? SimpleJSON.JSON.Parse(applyRequest.text) : null;
+        var result = applyResponse != null && applyResponse["result"].AsBool;
 
         if (result)
         {
@@ -1014,8 +1014,8 @@ public class GarageManager : MonoBehaviour
         yield return purchaseRequest;
 
         garageLoader.SetActive(false);
-        var purchaseResponse = SimpleJSON.JSON.Parse(purchaseRequest.text);
-        var result = purchaseResponse["result"].AsBool;
+        var purchaseResponse = purchaseRequest.error == null ? SimpleJSON.JSON.Parse(purchaseRequest.text) : null;
+        var result = purchaseResponse != null && purchaseResponse["result"].AsBool;
 
         if (result)
         {
@@ -1039,6 +1039,8 @@ public class GarageManager : MonoBehaviour
         currentColor = selectedColor;
         currentDecal = selectedDecal;
         UserData.currentBike = selectedBikeType.ToString();
+        UserData.currentColor = currentColor;
+        UserData.currentDecal = currentDecal;
         bikeToggles.transform.Find(currentBikeType + "/Background/ApplyButton").gameObject.SetActive(false);
         var bikeProperty = "{\"bike_name\":\"" + currentBikeType + "\",\"apply_property\":[{ \"prop_name\": \"color\", \"prop_value\": \"" + currentColor + "\"},{ \"prop_name\": \"decal\", \"prop_value\": \"" + currentDecal + "\"}]}";
 
@@ -1063,8 +1065,8 @@ public class GarageManager : MonoBehaviour
         var applyRequest = new WWW(ServiceURL.ApplyBike, rawData, headers);
         yield return applyRequest;
 
-        var applyResponse = SimpleJSON.JSON.Parse(applyRequest.text);
-        var result = applyResponse["result"].AsBool;
+        var applyResponse = applyRequest.error == null ? SimpleJSON.JSON.Parse(applyRequest.text) : null;
+        var result = applyResponse != null && applyResponse["result"].AsBool;
 
         if (result)
         {
@@ -1590,8 +1592,8 @@ public class GarageManager : MonoBehaviour
         // this is where it is hidden again.
         garageLoader.SetActive(false);
 
-        var unlockResponse = SimpleJSON.JSON.Parse(unlockRequest.text);
-        var result = unlockResponse["result"].AsBool;
+        var unlockResponse = unlockRequest.error == null ? SimpleJSON.JSON.Parse(unlockRequest.text) : null;
+        var result = unlockResponse != null && unlockResponse["result"].AsBool;
 
         if (result)
         {
@@ -1646,8 +1648,8 @@ public class GarageManager : MonoBehaviour
 
         garageLoader.SetActive(false);
 
-        var shieldResponse = SimpleJSON.JSON.Parse(shieldRequest.text);
-        var result = shieldResponse["result"].AsBool;
+        var shieldResponse = shieldRequest.error == null ? SimpleJSON.JSON.Parse(shieldRequest.text) : null;
+        var result = shieldResponse != null && shieldResponse["result"].AsBool;
 
         if (result)
         {

@@ -49,6 +49,11 @@ public class GarageTests : GameTest
         Assert.True(Shown("BikeView2"));
         Assert.Equal("5960", Text("Bike2/Background/PriceImage/Price"));
         Assert.Null(Find("Bike1/Background/PriceImage"));
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", Nowhere); // the server does not answer
+        Buy("Bike2/Background/PurchaseButton");
+        Assert.Equal("Purchse failed", Text("garageCanvas/toast/toastText"));
+        Assert.Equal("6000", Coins());
+        Online(true);
         Buy("Bike2/Background/PurchaseButton");
         Assert.Equal("40", Coins());
         Assert.Null(Find("Bike2/Background/PriceImage"));
@@ -63,6 +68,8 @@ public class GarageTests : GameTest
         Do("tap Bike2", "tap Bike2/Background/ApplyButton", "wait 0.5", "tap bikeSelectCloseButton");
         Assert.Equal("Bike2", UserData.currentBike);
         Assert.True(Shown("BikeView2"));
+        Do("back", "tap Garage");
+        Assert.Equal(Color.white, View(2).GetComponent<BikeModifier>().bodyMaterial.color);
         Restart();
         Do("wait 1.5");
         Assert.Equal("Bike2", UserData.currentBike);
