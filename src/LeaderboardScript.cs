@@ -142,9 +142,9 @@ public class LeaderboardScript : MonoBehaviour
 
         WWW leaderboardRequest = new WWW(ServiceURL.GetLeaderboard, rawData, headers);
         yield return leaderboardRequest;
-        JSONNode leaderboardResponse = JSON.Parse(leaderboardRequest.text);
+        JSONNode leaderboardResponse = leaderboardRequest.error == null ? JSON.Parse(leaderboardRequest.text) : null;
 
-        bool result = leaderboardResponse["result"].AsBool;
+        bool result = leaderboardResponse != null && leaderboardResponse["result"].AsBool;
         if (result)
         {
             JSONNode data = leaderboardResponse["data"];
@@ -190,9 +190,9 @@ public class LeaderboardScript : MonoBehaviour
 
         WWW leaderboardRequest = new WWW(ServiceURL.GetLeaderboard, rawData, headers);
         yield return leaderboardRequest;
-        JSONNode leaderboardResponse = JSON.Parse(leaderboardRequest.text);
+        JSONNode leaderboardResponse = leaderboardRequest.error == null ? JSON.Parse(leaderboardRequest.text) : null;
 
-        bool result = leaderboardResponse["result"].AsBool;
+        bool result = leaderboardResponse != null && leaderboardResponse["result"].AsBool;
         if (result)
         {
             bool displayInKms;
@@ -214,7 +214,7 @@ public class LeaderboardScript : MonoBehaviour
                 if (displayInKms)
                     entry.transform.GetChild(3).GetComponent<Text>().text = scoresList[i]["drift_distance"].Value;
                 else
-                    entry.transform.GetChild(3).GetComponent<Text>().text = (float.Parse(scoresList[i]["drift_distance"].Value) * KMSTOMILES).ToString("F2");
+                    entry.transform.GetChild(3).GetComponent<Text>().text = (float.Parse(scoresList[i]["drift_distance"].Value, System.Globalization.CultureInfo.InvariantCulture) * KMSTOMILES).ToString("F2");
 
                 entry.transform.SetParent(driftBoard.transform, false);
             }
@@ -225,7 +225,7 @@ public class LeaderboardScript : MonoBehaviour
             if (displayInKms)
                 playerEntry.transform.GetChild(3).GetComponent<Text>().text = scoresList[i]["drift_distance"].Value;
             else
-                playerEntry.transform.GetChild(3).GetComponent<Text>().text = (float.Parse(scoresList[i]["drift_distance"].Value) * KMSTOMILES).ToString("F2");
+                playerEntry.transform.GetChild(3).GetComponent<Text>().text = (float.Parse(scoresList[i]["drift_distance"].Value, System.Globalization.CultureInfo.InvariantCulture) * KMSTOMILES).ToString("F2");
             
             playerEntry.transform.SetParent(playerEntryPosition_drift.transform, false);
         }

@@ -1219,7 +1219,7 @@ public class LoginManager : MonoBehaviour {
 		WWWForm form = new WWWForm();
 		form.AddField("login_id", UserData.loginid);
 		form.AddField("current_score", (int)PlayerPrefs.GetFloat("BestScore"));
-		form.AddField("drift_distance", PlayerPrefs.GetFloat("LongestDrift").ToString());
+		form.AddField("drift_distance", PlayerPrefs.GetFloat("LongestDrift").ToString(System.Globalization.CultureInfo.InvariantCulture));
 		form.AddField("coins", PlayerPrefs.GetInt("SavedCoins"));
 
 		Dictionary<string, string> header = form.headers;

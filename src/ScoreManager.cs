@@ -77,7 +77,7 @@ public class ScoreManager : MonoBehaviour {
 		WWWForm form = new WWWForm ();
 		form.AddField ("login_id", UserData.loginid);
 		form.AddField ("current_score", Score);
-		form.AddField ("drift_distance", LevelGenerator.instance.LongestDrift.ToString ());
+		form.AddField ("drift_distance", LevelGenerator.instance.LongestDrift.ToString (System.Globalization.CultureInfo.InvariantCulture));
 		form.AddField ("coins", Coins);
 
 		Dictionary<string, string> headers = form.headers;

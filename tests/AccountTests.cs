@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -221,7 +222,8 @@ public class AccountTests : GameTest
     [Fact]
     public void L12_TheLeaderboardShowsOwnRowsAndDriftInMilesOrKm()
     {
-        PlayerPrefs.SetFloat("LongestDrift", 10);
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a comma as the decimal separator
+        PlayerPrefs.SetFloat("LongestDrift", 10.5f);
         PlayerPrefs.SetFloat("BestScore", 99999);
         PlayerPrefs.SetInt("SavedCoins", 0);
         string user = SignUpAndLogIn();
@@ -231,10 +233,10 @@ public class AccountTests : GameTest
         Assert.Equal("99999", own.GetChild(3).GetComponent<UnityEngine.UI.Text>().text);
         Assert.Equal("1", own.GetChild(0).GetComponent<UnityEngine.UI.Text>().text);
         Func<string> drift = () => Find("playerEntryPosition_drift").transform.GetChild(0).GetChild(3).GetComponent<UnityEngine.UI.Text>().text;
-        Assert.Equal("6.21", drift());
+        Assert.Equal("6,52", drift());
 
         Do("tap CloseLeaderboard", "tap OpenSettings", "tap kmsToggle", "tap SaveSettings", "wait 0.5", "tap OpenLeaderboard");
-        Assert.Equal("10", drift());
+        Assert.Equal("10.5", drift());
 
         Func<string> top = () => Find("scoreBoard").transform.GetChild(0).GetChild(1).GetComponent<UnityEngine.UI.Text>().text;
         Online(false);
@@ -244,6 +246,13 @@ public class AccountTests : GameTest
         Online(true);
         Do("tap CloseLeaderboard", "tap OpenSettings", "tap SaveSettings", "wait 0.5", "tap OpenLeaderboard");
         Assert.NotEqual("Please check your internet connection", top());
+
+        // The server does not answer: both fetches end, so the next save clears and fills the boards.
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", Nowhere);
+        Do("tap CloseLeaderboard", "tap OpenSettings", "tap SaveSettings", "wait 0.5");
+        Online(true);
+        Do("tap OpenSettings", "tap SaveSettings", "wait 0.5", "tap OpenLeaderboard");
+        Assert.Equal("10.5", drift());
     }
 
     [Fact]
