@@ -556,6 +556,13 @@ public class LoginManager : MonoBehaviour {
 
 		yield return loginRequest;
 
+		if(loginRequest.error != null || string.IsNullOrEmpty(loginRequest.text))
+		{
+			ShowToast("Connection error. Please try again.");
+			loader.SetActive(false);
+			yield break;
+		}
+
 		JSONNode loginResponse = JSON.Parse(loginRequest.text);
 		bool result = loginResponse["result"].AsBool;
 		if (!result)
@@ -629,9 +636,9 @@ public class LoginManager : MonoBehaviour {
 
 			yield return propertyRequest;
 
-			JSONNode propertyResponse = JSON.Parse(propertyRequest.text);
+			JSONNode propertyResponse = propertyRequest.error == null ? JSON.Parse(propertyRequest.text) : null;
 
-			bool result2 = propertyResponse["result"].AsBool;
+			bool result2 = propertyResponse != null && propertyResponse["result"].AsBool;
 
 			if(result2)
 			{
@@ -985,6 +992,12 @@ public class LoginManager : MonoBehaviour {
 		loader.SetActive(false);
 
 		Debug.Log(signupRequest.text);
+
+		if(signupRequest.error != null || string.IsNullOrEmpty(signupRequest.text))
+		{
+			ShowToast("Connection error. Please try again.");
+			yield break;
+		}
 
 		JSONNode signupResponse = JSON.Parse(signupRequest.text);
 		bool result = signupResponse["result"].AsBool;

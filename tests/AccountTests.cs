@@ -31,6 +31,11 @@ public class AccountTests : GameTest
         Assert.Equal("Please enter password", Toast());
         Do("type passwordField_Login wrong1", "tap Login", "wait 0.5");
         Assert.Equal("Invalid username or password", Toast());
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", Nowhere); // the server does not answer
+        Do("tap Login", "wait 0.5");
+        Assert.Equal("Connection error. Please try again.", Toast());
+        Assert.False(Shown("loader"));
+        Online(true);
 
         // Kept while offline: sent before the account is read.
         PlayerPrefs.SetInt("SavedCoins", 30);
@@ -65,6 +70,15 @@ public class AccountTests : GameTest
         Assert.Equal("Login successful", Toast());
         Assert.Equal(user, UserData.username);
         Assert.Equal("120", Text("coinsDisplay/coinsText"));
+
+        // The server stops answering after the login, before the account is read: the login ends.
+        PlayerPrefs.SetInt("ShieldsUsed", 1); // sent first, so the login waits a frame
+        Restart();
+        Assert.True(Player.RunUntil(() => !Shown("loginPanel"), 3));
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", Nowhere);
+        Do("wait 1");
+        Assert.False(Shown("loader"));
+        Assert.Equal("Login successful", Toast());
 
         Online(false);
         Restart();
@@ -111,6 +125,10 @@ public class AccountTests : GameTest
             Assert.Equal(step[1], Toast());
             Do("type " + step[0]);
         }
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", Nowhere); // the server does not answer
+        Do("tap Signup", "wait 0.5");
+        Assert.Equal("Connection error. Please try again.", Toast());
+        Online(true);
         Do("tap Signup", "wait 0.5");
         Assert.Equal("SignupComplete", Toast());
         Assert.False(Shown("signupPanel"));
