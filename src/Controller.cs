@@ -346,9 +346,11 @@ public class Controller : MonoBehaviour {
 	}
 
 	public void ResetCamera() {
-		// Finds the perspective camera again before deactivating it; once it is inactive, a later
-		// Find would return null.
-		perspectiveCam = GameObject.Find ("PerspectiveCam");
+		// Finds the perspective camera only when no reference is held; Find returns null once it is
+		// inactive.
+		if (perspectiveCam == null) {
+			perspectiveCam = GameObject.Find ("PerspectiveCam");
+		}
 		perspectiveCam.SetActive (false);
 		topCam.SetActive (false);
 		if (PlayerPrefs.HasKey ("ActiveCam") && PlayerPrefs.GetString ("ActiveCam") != "Back") {

@@ -166,6 +166,7 @@ public class GameUIManager : MonoBehaviour
 
     public void StartMagnetTimer() 
     {
+        StopCoroutine("MagnetTimerCoroutine");
         StartCoroutine("MagnetTimerCoroutine");
 
         if (!UserData.magnetUnlocked) 

@@ -143,7 +143,12 @@ public class RideTests : RideTest
         Assert.Equal("20", Text("magnetTimerText"));
         Do("wait 0.5");
         Assert.True(UserData.magnetUnlocked);
-        Do("wait 20");
+        Do("wait 10");
+        magnet.SetActive(true);
+        Do("hit magnetPickup", "wait 12"); // a second magnet starts the countdown again
+        Assert.True(Shown("magnetIndicator"));
+        Assert.Equal("8", Text("magnetTimerText"));
+        Do("wait 8.5");
         Assert.False(Shown("magnetIndicator"));
 
         GameObject shield = Player.Objects.First(go => go.name == "shieldPickup");
