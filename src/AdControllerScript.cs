@@ -203,6 +203,7 @@ public class AdControllerScript : MonoBehaviour
 			{
 				banner.Hide();
 				banner.Destroy();
+				banner = null;
 			}
 		}
 		catch (Exception) {}

@@ -182,9 +182,10 @@ public class EnvironmentManager : MonoBehaviour {
 		while (true) {
 			for (float t=0; t<timeForDay; t += Time.deltaTime) {
 				// The ambient cycle pauses while a rain transition is adjusting the light, so the
-				// two do not fight over it. The day clock does not advance during the pause.
+				// two do not fight over it. The day clock still advances during the pause.
 				while (rainTransition) {
 					yield return new WaitForEndOfFrame();
+					t += Time.deltaTime;
 				}
 				Color col;
 				// if raining, change color based on rainingColorGradient

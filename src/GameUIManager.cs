@@ -555,6 +555,7 @@ public class GameUIManager : MonoBehaviour
         img.Apply();
 
         byte[] bytes = img.EncodeToPNG();
+        Destroy(img);
         string path = System.IO.Path.Combine(Application.persistentDataPath, "DriftBikeScreenshot.png");
 
         System.IO.File.WriteAllBytes(path, bytes);
@@ -567,6 +568,12 @@ public class GameUIManager : MonoBehaviour
     void DisableScreenshotFrame()
     {
         screenshotFrame.SetActive(false);
+        // The shown screenshot's sprite and texture are released; a second call finds them gone.
+        if (screenshotTarget.sprite != null)
+        {
+            Destroy(screenshotTarget.sprite.texture);
+            Destroy(screenshotTarget.sprite);
+        }
     }
 
     public void Restart()

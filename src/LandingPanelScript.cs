@@ -462,6 +462,7 @@ public class LandingPanelScript : MonoBehaviour {
         img.Apply();
 
         byte[] bytes = img.EncodeToPNG();
+        Destroy(img);
         string path = System.IO.Path.Combine(Application.persistentDataPath, "DriftBikeScreenshot.png");
 
         System.IO.File.WriteAllBytes(path, bytes);
@@ -474,6 +475,12 @@ public class LandingPanelScript : MonoBehaviour {
     void DisableScreenshotFrame()
     {
         screenshotFrame.SetActive(false);
+        // The shown screenshot's sprite and texture are released; a second call finds them gone.
+        if (screenshotTarget.sprite != null)
+        {
+            Destroy(screenshotTarget.sprite.texture);
+            Destroy(screenshotTarget.sprite);
+        }
     }
 
     #endregion

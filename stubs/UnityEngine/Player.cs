@@ -325,7 +325,8 @@ namespace UnityEngine
             var go = o as GameObject;
             if (go == null)
             {
-                var c = (Component)o;
+                var c = o as Component;
+                if (c == null) { o.destroyed = true; return; } // an asset: a texture or a sprite
                 var mb = c as MonoBehaviour;
                 if (mb != null) EndBehaviour(mb);
                 c.destroyed = true;
