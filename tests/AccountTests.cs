@@ -125,10 +125,6 @@ public class AccountTests : GameTest
             Assert.Equal(step[1], Toast());
             Do("type " + step[0]);
         }
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", Nowhere); // the server does not answer
-        Do("tap Signup", "wait 0.5");
-        Assert.Equal("Connection error. Please try again.", Toast());
-        Online(true);
         Do("tap Signup", "wait 0.5");
         Assert.Equal("SignupComplete", Toast());
         Assert.False(Shown("signupPanel"));

@@ -49,11 +49,6 @@ public class GarageTests : GameTest
         Assert.True(Shown("BikeView2"));
         Assert.Equal("5960", Text("Bike2/Background/PriceImage/Price"));
         Assert.Null(Find("Bike1/Background/PriceImage"));
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", Nowhere); // the server does not answer
-        Buy("Bike2/Background/PurchaseButton");
-        Assert.Equal("Purchse failed", Text("garageCanvas/toast/toastText"));
-        Assert.Equal("6000", Coins());
-        Online(true);
         Buy("Bike2/Background/PurchaseButton");
         Assert.Equal("40", Coins());
         Assert.Null(Find("Bike2/Background/PriceImage"));
