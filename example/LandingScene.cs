@@ -24,13 +24,15 @@ static class LandingScene
         Transform prefabs = Obj("Prefabs", null, false).transform;
         Transform canvas = Obj("Canvas", null).transform;
 
+        // The coin bar stands over the menu and the garage: LoginManager and GarageManager share its label.
+        Text coins = Txt("coinsText", Obj("coinsDisplay", canvas, false).transform);
+
         // Menu
         Transform menu = Obj("menuCanvas", canvas).transform;
         Transform page = Obj("landingPage", menu).transform;
         Btns(page, landing, "Play", "Garage", "OpenSettings", "OpenLeaderboard", "Share");
         Btns(page, iap, "PurchaseNoAds", "RestorePurchase");
         Btn("OpenTutorial", page, () => landing.tutorialPage.SetActive(true));
-        Txt("coinsText", Obj("coinsDisplay", page, false).transform);
 
         Transform settings = Obj("settingsPage", menu, false).transform;
         ToggleGroup controls = Add<ToggleGroup>("Controls", settings), units = Add<ToggleGroup>("Units", settings);
@@ -102,6 +104,7 @@ static class LandingScene
         Toast(canvas);
 
         GameObject garageCanvas = Garage(canvas, prefabs, landing, iap);
+        garageCanvas.GetComponent<GarageManager>().coinsText = coins;
 
         landing.loginLoader = loader;
         landing.toast_comingSoon = landing.toast = Build.Find(canvas, "toast").GetComponent<ToastAnimator>();
@@ -162,7 +165,6 @@ static class LandingScene
         GameObject garageCanvas = Obj("garageCanvas", canvas);
         var garage = garageCanvas.AddComponent<GarageManager>();
         Transform g = garageCanvas.transform;
-        Txt("coinsText", g);
         Btns(g, garage, "OpenBikeSelect", "OpenPaintPanel", "OpenAvatarSelect", "OpenUpgradePanel", "OpenBuyCoinsPanel");
         Btns(g, landing, "CloseGarage");
         Set(garage, "bikeViews", Enumerable.Range(1, 3).Select(i =>

@@ -12,7 +12,7 @@ public class GarageTests : GameTest
         Phone.Start();
     }
 
-    static string Coins() { return Text("garageCanvas/coinsText"); }
+    static string Coins() { return Text("coinsDisplay/coinsText"); }
 
     static void Buy(string button) { Do("tap " + button, "tap confirmPurchaseButton", "wait 0.5"); }
 
@@ -63,7 +63,9 @@ public class GarageTests : GameTest
         Do("tap Bike2", "tap Bike2/Background/ApplyButton", "wait 0.5", "tap bikeSelectCloseButton");
         Assert.Equal("Bike2", UserData.currentBike);
         Assert.True(Shown("BikeView2"));
-        Do("back", "tap Garage");
+        Do("back");
+        Assert.Equal("40", Coins());
+        Do("tap Garage");
         Assert.Equal(Color.white, View(2).GetComponent<BikeModifier>().bodyMaterial.color);
         Restart();
         Do("wait 1.5");
