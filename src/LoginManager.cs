@@ -630,17 +630,17 @@ public class LoginManager : MonoBehaviour {
 
 			Dictionary<string, string> header = propertyForm.headers;
 			header["token"] = UserData.headerToken;
-			byte[] data1 = propertyForm.data;
+			byte[] propertyData = propertyForm.data;
 
-			WWW propertyRequest = new WWW(ServiceURL.GetProperty, data1, header);
+			WWW propertyRequest = new WWW(ServiceURL.GetProperty, propertyData, header);
 
 			yield return propertyRequest;
 
 			JSONNode propertyResponse = propertyRequest.error == null ? JSON.Parse(propertyRequest.text) : null;
 
-			bool result2 = propertyResponse != null && propertyResponse["result"].AsBool;
+			bool propertyResult = propertyResponse != null && propertyResponse["result"].AsBool;
 
-			if(result2)
+			if(propertyResult)
 			{
 				PlayerPrefs.SetString("property", propertyResponse["data"].ToString());
 				SetPropertyData(propertyResponse["data"].ToString());
