@@ -101,14 +101,14 @@ public class LeaderboardScript : MonoBehaviour
             if (driftBoard.transform.childCount != 0)
                 Destroy(driftBoard.transform.GetChild(0).gameObject);
 
-            GameObject scoreEntry = Instantiate(entryPrefab) as GameObject;
+            GameObject scoreEntry = Instantiate(entryPrefab);
             scoreEntry.transform.GetChild(0).GetComponent<Text>().text = string.Empty;
             scoreEntry.transform.GetChild(1).GetComponent<Text>().text = "Please check your internet connection";
             // Child 2 of the entry prefab is never written here or in the fetches.
             scoreEntry.transform.GetChild(3).GetComponent<Text>().text = string.Empty;
             scoreEntry.transform.SetParent(scoreBoard.transform, false);
 
-            GameObject driftEntry = Instantiate(entryPrefab) as GameObject;
+            GameObject driftEntry = Instantiate(entryPrefab);
             driftEntry.transform.GetChild(0).GetComponent<Text>().text = string.Empty;
             driftEntry.transform.GetChild(1).GetComponent<Text>().text = "Please check your internet connection";
             driftEntry.transform.GetChild(3).GetComponent<Text>().text = string.Empty;
@@ -155,7 +155,7 @@ public class LeaderboardScript : MonoBehaviour
             int i = 0;
             for (; i < scoresList.Count - 1; i++)
             {
-                GameObject entry = Instantiate(entryPrefab) as GameObject;
+                GameObject entry = Instantiate(entryPrefab);
                 // Top rows are numbered by position, while the player row uses the server's "rank"
                 // field.
                 entry.transform.GetChild(0).GetComponent<Text>().text = (i + 1) + ".";
@@ -164,7 +164,7 @@ public class LeaderboardScript : MonoBehaviour
                 entry.transform.SetParent(scoreBoard.transform, false);
             }
 
-            GameObject playerEntry = Instantiate(entryPrefab) as GameObject;
+            GameObject playerEntry = Instantiate(entryPrefab);
             playerEntry.transform.GetChild(0).GetComponent<Text>().text = scoresList[i]["rank"].Value;
             playerEntry.transform.GetChild(1).GetComponent<Text>().text = scoresList[i]["username"].Value;
             playerEntry.transform.GetChild(3).GetComponent<Text>().text = scoresList[i]["scores"].Value;
@@ -208,7 +208,7 @@ public class LeaderboardScript : MonoBehaviour
             int i = 0;
             for (; i < scoresList.Count - 1; i++)
             {
-                GameObject entry = Instantiate(entryPrefab) as GameObject;
+                GameObject entry = Instantiate(entryPrefab);
                 entry.transform.GetChild(0).GetComponent<Text>().text = (i + 1) + ".";
                 entry.transform.GetChild(1).GetComponent<Text>().text = scoresList[i]["username"].Value;
                 if (displayInKms)
@@ -219,7 +219,7 @@ public class LeaderboardScript : MonoBehaviour
                 entry.transform.SetParent(driftBoard.transform, false);
             }
 
-            GameObject playerEntry = Instantiate(entryPrefab) as GameObject;
+            GameObject playerEntry = Instantiate(entryPrefab);
             playerEntry.transform.GetChild(0).GetComponent<Text>().text = scoresList[i]["rank"].Value;
             playerEntry.transform.GetChild(1).GetComponent<Text>().text = scoresList[i]["username"].Value;
             if (displayInKms)
